@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
+using System.Linq;
 using System.Windows.Forms;
 using TorvavoNode;
 using TorvavoNode.Schema.SD;
@@ -35,14 +36,7 @@ namespace TorvavoPrint
 
         public bool SetProfileData(Base root, Guid controllerGuid)
         {
-            Controller controller = null;
-            foreach (Base node in root)
-            {
-                if (node is Controller && node.Guid == controllerGuid)
-                {
-                    controller = node as Controller;
-                }
-            }
+            Controller controller = root.OfType<Controller>().FirstOrDefault(c => c.Guid == controllerGuid);
             if (controller == null)
             {
                 return false;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using TorvavoNode;
 using TorvavoNode.Schema.SD;
 using Zalvazo.File;
@@ -20,15 +21,7 @@ namespace Zalvazo.DeviceSeeds
 
         public Controller AddTo(Profile profile)
         {
-            foreach (Base node in profile)
-            {
-                Controller controller = node as Controller;
-                if (controller != null && controller.Guid == Controller.Guid)
-                {
-                    return controller;
-                }
-            }
-            return Controller.CloneNoSave(profile) as Controller;
+            return profile.OfType<Controller>().FirstOrDefault(c => c.Guid == Controller.Guid) ?? Controller.CloneNoSave(profile) as Controller;
         }
     }
 
@@ -52,14 +45,10 @@ namespace Zalvazo.DeviceSeeds
 
         public void EnsureControllerMarkedAsSave(Base root)
         {
-            foreach (Base node in root)
+            foreach (Controller controller in root.OfType<Controller>())
             {
-                Controller controller = node as Controller;
-                if (controller != null)
-                {
-                    controller.Save = true;
-                    MarkSave(controller.FindChild(ShiftList.StaticTag));
-                }
+                controller.Save = true;
+                MarkSave(controller.FindChild(ShiftList.StaticTag));
             }
         }
 

@@ -186,7 +186,7 @@ namespace Zalvazo.ProfileEditorControl
             {
                 if (seed != null)
                 {
-                    Profile profile = AssertCast(m_profile.Root);
+                    Profile profile = AsProfile(m_profile.Root);
                     CurrentController = seed.AddTo(profile);
                     ProfileDoc.AddMissingNodes(profile, CurrentController, seed);
                     UpdateTemplateIndexes(false);
@@ -271,7 +271,7 @@ namespace Zalvazo.ProfileEditorControl
 
         public void OnNewDoc()
         {
-            Profile profile = AssertCast(m_profile.Root);
+            Profile profile = AsProfile(m_profile.Root);
             if (profile == null)
             {
                 profile = CreateEmptyProfile();
@@ -286,7 +286,7 @@ namespace Zalvazo.ProfileEditorControl
             Seeds.Instance.EnsureControllerMarkedAsSave(m_profile.Root);
             Seeds.Instance.EnsureAssignedSeedCommandsAreSavedToCommandList(m_profile.Root);
 
-            Profile profile = AssertCast(m_profile.Root);
+            Profile profile = AsProfile(m_profile.Root);
             profile.Name = string.IsNullOrEmpty(path) ? string.Empty : System.IO.Path.GetFileNameWithoutExtension(path);            
         }
 
@@ -368,7 +368,7 @@ namespace Zalvazo.ProfileEditorControl
                 }
             }
         }
-        private static Profile AssertCast(Base root)
+        private static Profile AsProfile(Base root)
         {
             return root as Profile;
         }
@@ -500,9 +500,9 @@ namespace Zalvazo.ProfileEditorControl
             }
         }
 
-        static private void AddHatBands(ControlList controllist, AssignmentList assignmantList)
+        static private void AddHatBands(ControlList controllist, AssignmentList assignmentList)
         {
-            foreach (Base item in assignmantList)
+            foreach (Base item in assignmentList)
             {
                 ControlHat hat = item as ControlHat;
                 if (hat != null)
@@ -658,21 +658,21 @@ namespace Zalvazo.ProfileEditorControl
             }
         }
 
-        private uint AssignIndexesAndTemplates(ControlList controlList, Shift shift, NodeControl template, NodeControl control, uint undex)
+        private uint AssignIndexesAndTemplates(ControlList controlList, Shift shift, NodeControl template, NodeControl control, uint index)
         {
             if (control != null)
             {
                 control.Template = template;
-                shift.Controls.Insert((int)undex, control);
+                shift.Controls.Insert((int)index, control);
 
                 if (!controlList.Controls.Contains(template))
                 {
-                    PR("NodeControl - " + undex + ") 0x" + template.Hid.ToString("x") + " : " + template.Name + " - " + template.ToString());
-                    template.Index = (int)undex;
-                    controlList.Controls.Insert((int)undex, template);
+                    PR("NodeControl - " + index + ") 0x" + template.Hid.ToString("x") + " : " + template.Name + " - " + template.ToString());
+                    template.Index = (int)index;
+                    controlList.Controls.Insert((int)index, template);
                 }
 
-                ++undex;
+                ++index;
 
                 if (template.HasChildren)
                 {
@@ -682,12 +682,12 @@ namespace Zalvazo.ProfileEditorControl
                         TorvavoNode.Schema.SD.NodeControl nc = control.GetChild(k) as TorvavoNode.Schema.SD.NodeControl;
                         if (tc != null)
                         {
-                            undex = AssignIndexesAndTemplates(controlList, shift, tc, nc, undex);
+                            index = AssignIndexesAndTemplates(controlList, shift, tc, nc, index);
                         }
                     }
                 }
             }
-            return undex;
+            return index;
         }
 
         private Profile CreateEmptyProfile()

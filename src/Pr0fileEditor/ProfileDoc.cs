@@ -145,12 +145,10 @@ namespace Zalvazo.ProfileEditorControl
 
         public void DataChangeHandler(ControlDataChangeArgs args)
         {
-            object arg = args.Data;
-
             bool allowDirty = true;
             if (m_profile != null)
             {
-                Base desNode = arg as Base;
+                Base desNode = args.Data as Base;
                 if (desNode != null)
                 {
                     allowDirty = desNode.UpSaveFlag(true);
@@ -162,8 +160,7 @@ namespace Zalvazo.ProfileEditorControl
                 m_doc.Dirty();
             }
 
-            ShiftList shiftList = ShiftList;
-            ShiftList.UpdateFallbacks(shiftList);
+            ShiftList.UpdateFallbacks(ShiftList);
         }
 
         public void ShiftStateAddedHandler(ShiftStateAddedArgs args)
@@ -173,8 +170,7 @@ namespace Zalvazo.ProfileEditorControl
 
         public void ShiftStateDeletedHandler(ShiftStateDeletedArgs args)
         {
-            ShiftList shiftList = ShiftList;
-            ShiftList.UpdateFallbacks(shiftList);
+            ShiftList.UpdateFallbacks(ShiftList);
         }
 
         public void CurrentSeedChanged(SeedChangedArgs args)
@@ -190,8 +186,7 @@ namespace Zalvazo.ProfileEditorControl
                     CurrentController = seed.AddTo(profile);
                     ProfileDoc.AddMissingNodes(profile, CurrentController, seed);
                     UpdateTemplateIndexes(false);
-                    ShiftList shift = ShiftList;
-                    ShiftList.UpdateFallbacks(shift);
+                    ShiftList.UpdateFallbacks(ShiftList);
                     AddMissingAxisBands(CurrentController);
 
                     ProfileParts.Instance.Profile = CurrentProfile;
@@ -640,7 +635,7 @@ namespace Zalvazo.ProfileEditorControl
             // For every child of the ControlList child..
             for (int i = 0; i < controlList.NChildren; ++i)
             {
-                NodeControl nc = controlList.GetChild((int)i) as NodeControl;
+                NodeControl nc = controlList.GetChild(i) as NodeControl;
                 if (nc != null)
                 {
                     foreach (Base b in shiftList)
@@ -648,7 +643,7 @@ namespace Zalvazo.ProfileEditorControl
                         Shift s = b as Shift;
                         if (s != null)
                         {
-                            NodeControl child = s.GetChildControl((int)i);
+                            NodeControl child = s.GetChildControl(i);
                             insertIndex = AssignIndexesAndTemplates(controlList, s, nc, child, calculatedInsertIndex);
                         }
                     }
